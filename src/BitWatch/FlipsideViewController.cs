@@ -62,10 +62,11 @@ namespace BitWatch
             string settingName = sender.Tag == 1 ? "PayoutNotification" : "DowntimeNotification";
             NSUserDefaults.StandardUserDefaults.SetBool(sender.On,settingName);
         }
-        [Export ("done")]
+        [Export ("done:")]
         void done (UIBarButtonItem sender)
         {
-            // Saves the typed key only; unlike pasteKey it neither updates Title nor reschedules.
+            // Saves the typed key only; the Done handler takes it as Title, and unlike pasteKey
+            // nothing reschedules.
             NSUserDefaults.StandardUserDefaults.SetString(this.txtApiKey.Text,"APIKey");
             Done(this,new EventArgs());
         }

@@ -52,6 +52,8 @@ namespace BitWatch
                 NSUserDefaults.StandardUserDefaults.SetFloat(0, "y2");
             }
 
+            // The root controller's Title is where the refresh code reads the key.
+            this.Title = NSUserDefaults.StandardUserDefaults.StringForKey("APIKey");
             // Only show the settings screen if the API key is empty... 
 
             if (NSUserDefaults.StandardUserDefaults.StringForKey("APIKey") == "") {
@@ -134,7 +136,7 @@ namespace BitWatch
                     // The key becomes the last path segment of the pool's API URL; a network or
                     // parse error jumps to the catch, so fields assigned before the failure are
                     // new while later ones keep earlier values.
-                    JsonValue res = JsonValue.Parse(new WebClient().DownloadString(String.Format("https://deepbit.net/api/{0}",APIKey)));
+                    JsonValue res = JsonValue.Parse(new WebClient().DownloadString(String.Format(NSUserDefaults.StandardUserDefaults.StringForKey("APIURL") ?? "https://deepbit.net/api/{0}",APIKey)));
 
                     // ToString on a JsonValue gives JSON text, so a string value keeps its quotes;
                     // replacing them with spaces and trimming lets double.Parse read both forms,
@@ -208,7 +210,7 @@ namespace BitWatch
             ab.Show();
         }
 
-        [Export ("showInfo")]
+        [Export ("showInfo:")]
         void showInfo (UIButton sender)
         {
             this.PerformSegue("showInfo",sender);
@@ -218,6 +220,19 @@ namespace BitWatch
         /// Segment 0 shows the summary page and any other segment the worker page; refresh also
         /// calls this to redraw after a fetch.
         /// </summary>
+        /// <summary>
+        /// The settings screen's Done takes the stored key as Title and closes that screen.
+        /// </summary>
+        public override void PrepareForSegue (UIStoryboardSegue segue, NSObject sender)
+        {
+            if (segue.Identifier == "showInfo") {
+                ((FlipsideViewController)segue.DestinationViewController).Done += delegate {
+                    this.Title = NSUserDefaults.StandardUserDefaults.StringForKey("APIKey");
+                    this.DismissViewController(true, null);
+                };
+            }
+        }
+
         [Export ("changeStatsBox:")]
         void changeStatsBox (UISegmentedControl sender)
         {

@@ -1,0 +1,12 @@
+/*
+ * Stand-in for iOS: MonoTouch.CoreGraphics, called members only.
+ */
+namespace MonoTouch.CoreGraphics
+{
+    public struct CGAffineTransform
+    {
+        public float xx, yy;
+
+        public static CGAffineTransform MakeScale (float sx, float sy) => new CGAffineTransform { xx = sx, yy = sy };
+    }
+}
