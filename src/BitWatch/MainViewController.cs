@@ -217,10 +217,6 @@ namespace BitWatch
         }
 
         /// <summary>
-        /// Segment 0 shows the summary page and any other segment the worker page; refresh also
-        /// calls this to redraw after a fetch.
-        /// </summary>
-        /// <summary>
         /// The settings screen's Done takes the stored key as Title and closes that screen.
         /// </summary>
         public override void PrepareForSegue (UIStoryboardSegue segue, NSObject sender)
@@ -233,6 +229,10 @@ namespace BitWatch
             }
         }
 
+        /// <summary>
+        /// Segment 0 shows the summary page and any other segment the worker page; refresh also
+        /// calls this to redraw after a fetch.
+        /// </summary>
         [Export ("changeStatsBox:")]
         void changeStatsBox (UISegmentedControl sender)
         {
