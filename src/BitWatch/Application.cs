@@ -52,13 +52,14 @@ namespace BitWatch
 
         /// <summary>
         /// Runs each time the app becomes active, so scheduled notifications are dropped and the
-        /// icon badge goes back to zero.
+        /// icon badge goes back to zero, and a return from the pool site undoes the view's zoom.
         /// </summary>
         public override void OnActivated (UIApplication application)
         {
 
             application.CancelAllLocalNotifications();
             application.ApplicationIconBadgeNumber = 0;
+            application.KeyWindow.RootViewController.View.Transform = MonoTouch.CoreGraphics.CGAffineTransform.MakeIdentity();
         }
 
         /// <summary>
@@ -72,7 +73,7 @@ namespace BitWatch
             notification.SoundName = UILocalNotification.DefaultSoundName;
             notification.ApplicationIconBadgeNumber = badgeNumber;
 
-            UIApplication.SharedApplication.PresentLocalNotificationNow(notification);
+            UIApplication.SharedApplication.InvokeOnMainThread(delegate { UIApplication.SharedApplication.PresentLocalNotificationNow(notification); });
 
         }
 
@@ -85,7 +86,9 @@ namespace BitWatch
             ((MainViewController)UIApplication.SharedApplication.KeyWindow.RootViewController).UpdateDetails(lastKey);
 
             // Invalidating first keeps a single repeating timer even though this runs after every
-            // refresh and every settings change.
+            // refresh and every settings change. Both happen on the main thread, whose run loop is
+            // the one that fires the timer.
+            UIApplication.SharedApplication.InvokeOnMainThread(delegate {
             if (timer != null) {
                 timer.Invalidate();
             }
@@ -96,6 +99,7 @@ namespace BitWatch
             {
                 string lastKey2 = UIApplication.SharedApplication.KeyWindow.RootViewController.Title;
                 ((MainViewController)UIApplication.SharedApplication.KeyWindow.RootViewController).UpdateDetails(lastKey2);
+            });
             });
         }
 

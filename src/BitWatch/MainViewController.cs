@@ -132,7 +132,7 @@ namespace BitWatch
 
                     // Writing the key back to the root Title keeps it as the key that timer ticks
                     // and the parameterless overload read.
-                    UIApplication.SharedApplication.KeyWindow.RootViewController.Title=APIKey;
+                    InvokeOnMainThread(delegate { UIApplication.SharedApplication.KeyWindow.RootViewController.Title=APIKey; });
                     // The key becomes the last path segment of the pool's API URL; a network or
                     // parse error jumps to the catch, so fields assigned before the failure are
                     // new while later ones keep earlier values.
@@ -141,11 +141,11 @@ namespace BitWatch
                     // ToString on a JsonValue gives JSON text, so a string value keeps its quotes;
                     // replacing them with spaces and trimming lets double.Parse read both forms,
                     // e.g. "0.5" with quotes becomes 0.5.
-                    AppDelegate.lastData.confirmed_reward = double.Parse(res["confirmed_reward"].ToString().Replace('"', ' ').Trim());
-                    AppDelegate.lastData.hashrate = double.Parse(res["hashrate"].ToString().Replace('"', ' ').Trim());
-                    AppDelegate.lastData.payout_history = double.Parse(res["payout_history"].ToString().Replace('"', ' ').Trim());
+                    AppDelegate.lastData.confirmed_reward = double.Parse(res["confirmed_reward"].ToString().Replace('"', ' ').Trim(), System.Globalization.CultureInfo.InvariantCulture);
+                    AppDelegate.lastData.hashrate = double.Parse(res["hashrate"].ToString().Replace('"', ' ').Trim(), System.Globalization.CultureInfo.InvariantCulture);
+                    AppDelegate.lastData.payout_history = double.Parse(res["payout_history"].ToString().Replace('"', ' ').Trim(), System.Globalization.CultureInfo.InvariantCulture);
                     // A fresh list on each fetch, so workers from an earlier fetch are dropped.
-                    AppDelegate.lastData.Workers = new List<Worker>();
+                    List<Worker> workers = new List<Worker>();
 
                     foreach (JsonValue worker in res["workers"])
                     {
@@ -156,8 +156,9 @@ namespace BitWatch
                         // cannot read throws, and the catch below then shows the error alert.
                         w.shares = long.Parse(worker["shares"].ToString());
                         w.stales = long.Parse(worker["stales"].ToString());
-                        AppDelegate.lastData.Workers.Add(w);
+                        workers.Add(w);
                     }
+                    AppDelegate.lastData.Workers = workers;
 
                     // Posted after each fully parsed response, with badge 0.
                     AppDelegate.SendNotification("BitWatch has updated successfully.",null,0);
@@ -171,7 +172,9 @@ namespace BitWatch
                     MessageBox("An error occured fetching data.", "Error");
                 }
                 // A separate try, so a label failure, such as Workers still null when no fetch has
-                // ever succeeded, is only logged.
+                // ever succeeded, is only logged. Labels are UIKit views, so they are set on the main
+                // thread.
+                InvokeOnMainThread(delegate {
                 try {
 
                     // N0 gives group separators and no decimals, e.g. 1234.6 shows as 1,235 under
@@ -183,6 +186,7 @@ namespace BitWatch
                 } catch (Exception exc) {
                     Console.WriteLine(exc);
                 }
+                });
             } else {
                 MessageBox("You must specify an API key in the settings area.", "API Key Needed");
             }
@@ -203,11 +207,14 @@ namespace BitWatch
         /// </summary>
         public void MessageBox(string Message, string Title)
         {
+            // Refreshes call this off the main thread, where UIKit may not be used.
+            InvokeOnMainThread(delegate {
             UIAlertView ab = new UIAlertView();
             ab.AddButton("Dismiss");
             ab.Title = Title;
             ab.Message = Message;
             ab.Show();
+            });
         }
 
         [Export ("showInfo:")]

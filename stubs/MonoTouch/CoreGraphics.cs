@@ -7,6 +7,8 @@ namespace MonoTouch.CoreGraphics
     {
         public float xx, yy;
 
+        public static CGAffineTransform MakeIdentity () => MakeScale (1, 1);
+
         public static CGAffineTransform MakeScale (float sx, float sy) => new CGAffineTransform { xx = sx, yy = sy };
     }
 }

@@ -1,7 +1,8 @@
 /*
  * Stand-in for iOS: MonoTouch.Foundation, called members only. NSObject keeps outlets by name and
- * runs InvokeOnMainThread on the main loop that UIApplication.Main drives; NSUserDefaults keeps its
- * values in a file under the home folder, with -Key value launch arguments as its argument domain.
+ * runs InvokeOnMainThread, and the timers made on the main thread, on the main loop that
+ * UIApplication.Main drives; NSUserDefaults keeps its values in a file under the home folder, with
+ * -Key value launch arguments as its argument domain.
  */
 using System;
 using System.Collections.Concurrent;
@@ -115,9 +116,12 @@ namespace MonoTouch.Foundation
         NSAction action;
         DateTime due;
 
+        /// <summary>Schedules on this thread's run loop: only the main thread's runs, so a timer made on another never fires.</summary>
         public static NSTimer CreateRepeatingScheduledTimer (TimeSpan when, NSAction action)
         {
             var timer = new NSTimer { interval = when, action = action, due = DateTime.Now + when };
+            if (MainThread != null && Thread.CurrentThread != MainThread)
+                return timer;
             lock (timers)
                 timers.Add (timer);
             Console.WriteLine ("[timer] every {0} s", when.TotalSeconds);

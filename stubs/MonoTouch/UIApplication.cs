@@ -35,6 +35,7 @@ namespace MonoTouch.UIKit
 
         public void PresentLocalNotificationNow (UILocalNotification notification)
         {
+            EnsureUIThread ();
             ApplicationIconBadgeNumber = notification.ApplicationIconBadgeNumber;
             Console.WriteLine ("[notification] {0}", notification.AlertBody);
         }
@@ -45,6 +46,12 @@ namespace MonoTouch.UIKit
         {
             Console.WriteLine ("[open] {0}", url);
             return true;
+        }
+
+        internal static void EnsureUIThread ()
+        {
+            if (MainThread != null && Thread.CurrentThread != MainThread)
+                throw new InvalidOperationException ("UIKit called off the main thread");
         }
 
         public static void Main (string[] args, string principalClassName, string delegateClassName)

@@ -1,6 +1,8 @@
 /*
  * Stand-in for iOS: MonoTouch.UIKit, called members only. The views keep their state and print it
  * for the `show` command; alerts, notifications, opened URLs, segues and dismissals print one line.
+ * As iOS forbids, setting a label's text, a web view's page or a title, or showing an alert or a
+ * notification, off the main thread throws.
  */
 using System;
 using System.Collections.Generic;
@@ -47,7 +49,8 @@ namespace MonoTouch.UIKit
 
     public class UILabel : UIView
     {
-        public string Text { get; set; }
+        string text;
+        public string Text { get => text; set { UIApplication.EnsureUIThread (); text = value; } }
         public override string ToString () => Text;
     }
 
@@ -81,6 +84,7 @@ namespace MonoTouch.UIKit
 
         public void LoadHtmlString (string html, NSUrl baseUrl)
         {
+            UIApplication.EnsureUIThread ();
             this.html = html;
             this.baseUrl = baseUrl;
         }
@@ -147,7 +151,11 @@ namespace MonoTouch.UIKit
 
         public void AddButton (string title) => buttons.Add (title);
 
-        public void Show () => Console.WriteLine ("[alert] {0}: {1} [{2}]", Title, Message, string.Join (", ", buttons));
+        public void Show ()
+        {
+            UIApplication.EnsureUIThread ();
+            Console.WriteLine ("[alert] {0}: {1} [{2}]", Title, Message, string.Join (", ", buttons));
+        }
     }
 
     public class UIPasteboard : NSObject
@@ -185,8 +193,9 @@ namespace MonoTouch.UIKit
     {
         internal readonly Dictionary<string, string> Actions = new Dictionary<string, string> ();
         internal UIViewController PresentedViewController;
+        string title;
 
-        public string Title { get; set; }
+        public string Title { get => title; set { UIApplication.EnsureUIThread (); title = value; } }
         public UIView View => (UIView) GetNativeField ("view");
 
         public virtual void ViewDidLoad () { }

@@ -1,7 +1,7 @@
 /*
  * Test helpers: the pool API replacement started once on a free port of 127.0.0.1, and BitWatch
- * started as a user starts it, with a temporary home folder, -APIURL pointed at the replacement
- * and typed commands on its input, reading what it prints.
+ * started as a user starts it, with a temporary home folder, -APIURL pointed at the replacement,
+ * the device's locale if one is given, and typed commands on its input, reading what it prints.
  */
 using System;
 using System.Diagnostics;
@@ -25,11 +25,11 @@ namespace BitWatch.Tests
             listener.Start ();
             Port = ((IPEndPoint) listener.LocalEndpoint).Port;
             listener.Stop ();
-            process = Start ("DeepBitServer.dll", null, Port.ToString ());
+            process = Start ("DeepBitServer.dll", null, null, Port.ToString ());
             process.StandardOutput.ReadLine ();
         }
 
-        internal static Process Start (string dll, string home, params string[] args)
+        internal static Process Start (string dll, string home, string locale, params string[] args)
         {
             var info = new ProcessStartInfo ("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             info.ArgumentList.Add (Path.Combine (AppContext.BaseDirectory, dll));
@@ -37,6 +37,8 @@ namespace BitWatch.Tests
                 info.ArgumentList.Add (arg);
             if (home != null)
                 info.Environment ["HOME"] = home;
+            if (locale != null)
+                info.Environment ["LC_ALL"] = locale;
             return Process.Start (info);
         }
 
@@ -49,9 +51,9 @@ namespace BitWatch.Tests
         readonly StringBuilder output = new StringBuilder ();
         int mark;
 
-        public AppRun (string home, string apiUrl)
+        public AppRun (string home, string apiUrl, string locale)
         {
-            process = PoolServer.Start ("BitWatch.dll", home, "-APIURL", apiUrl);
+            process = PoolServer.Start ("BitWatch.dll", home, locale, "-APIURL", apiUrl);
             DataReceivedEventHandler read = (sender, e) => { lock (output) output.AppendLine (e.Data); };
             process.OutputDataReceived += read;
             process.ErrorDataReceived += read;

@@ -17,8 +17,8 @@ namespace BitWatch.Tests
 
         static string NewHome () => Directory.CreateTempSubdirectory ("bitwatch-").FullName;
 
-        AppRun Start (string home = null, string apiUrl = null) =>
-            new AppRun (home ?? NewHome (), apiUrl ?? $"http://127.0.0.1:{pool.Port}/api/{{0}}");
+        AppRun Start (string home = null, string apiUrl = null, string locale = null) =>
+            new AppRun (home ?? NewHome (), apiUrl ?? $"http://127.0.0.1:{pool.Port}/api/{{0}}", locale);
 
         string HomeWithKey (string key)
         {
@@ -66,6 +66,15 @@ namespace BitWatch.Tests
             Assert.Contains ("<div class=\"idle\">2 <span>Idle", output);
             Assert.Contains ("<div class=\"btc\">0.0731 <span>", output);
             Assert.Contains ("<div class=\"btc\">3.25 <span>", output);
+        }
+
+        [Fact]
+        public void ACommaDecimalLocaleReadsThePoolsDotDecimalNumbers ()
+        {
+            using var app = Start (HomeWithKey ("alice"), locale: "de_DE.UTF-8");
+            var output = app.WaitFor (Updated).WaitFor (Updated).Type ("show").Quit ();
+            Assert.Contains ("lblTotalRate: 1.235\n", output);
+            Assert.Contains ("<div class=\"btc\">0,52345 <span>", output);
         }
 
         [Fact]
@@ -123,12 +132,13 @@ namespace BitWatch.Tests
         }
 
         [Fact]
-        public void VisitingThePoolSiteZoomsWhitensAndOpensTheReferralUrl ()
+        public void VisitingThePoolSiteZoomsWhitensAndOpensTheReferralUrlAndAReturnUndoesTheZoom ()
         {
             using var app = Start ();
-            var output = app.Type ("tap done", "tap visit_db", "show").Quit ();
+            var output = app.Type ("tap done", "tap visit_db", "show", "activate", "show").Quit ();
             Assert.Contains ("[open] http://deepbit.net?ref=REFERRAL_ID\n", output);
             Assert.Contains ("view: MainView, scale 1.25, background white\n", output);
+            Assert.Contains ("view: MainView, scale 1,", output.Substring (output.IndexOf ("scale 1.25")));
         }
 
         [Fact]
