@@ -47,6 +47,8 @@ namespace MonoTouch.Foundation
     public class NSObject
     {
         internal static Thread MainThread;
+        /// <summary>True on the main loop's thread, and before UIApplication.Main has started it.</summary>
+        internal static bool OnMainThread => MainThread == null || Thread.CurrentThread == MainThread;
         internal static readonly BlockingCollection<Action> MainQueue = new BlockingCollection<Action> ();
         readonly Dictionary<string, NSObject> fields = new Dictionary<string, NSObject> ();
 
@@ -65,7 +67,7 @@ namespace MonoTouch.Foundation
         /// <summary>Runs the action on the main loop and waits for it, as iOS does.</summary>
         public void InvokeOnMainThread (NSAction action)
         {
-            if (MainThread == null || Thread.CurrentThread == MainThread) {
+            if (OnMainThread) {
                 action ();
                 return;
             }
@@ -120,7 +122,7 @@ namespace MonoTouch.Foundation
         public static NSTimer CreateRepeatingScheduledTimer (TimeSpan when, NSAction action)
         {
             var timer = new NSTimer { interval = when, action = action, due = DateTime.Now + when };
-            if (MainThread != null && Thread.CurrentThread != MainThread)
+            if (!OnMainThread)
                 return timer;
             lock (timers)
                 timers.Add (timer);

@@ -50,7 +50,7 @@ namespace MonoTouch.UIKit
 
         internal static void EnsureUIThread ()
         {
-            if (MainThread != null && Thread.CurrentThread != MainThread)
+            if (!OnMainThread)
                 throw new InvalidOperationException ("UIKit called off the main thread");
         }
 
