@@ -254,11 +254,11 @@ namespace BitWatch
         [Export ("visitDeepbit:")]
         void visitDeepbit (UIButton sender)
         {
-            // Scales the whole view to 125% over one second; the completion then runs a, which
-            // opens the site in the browser.
+            // Scales the whole view to 125% over one second; the completion then runs openDeepbit,
+            // which opens the site in the browser.
             UIView.Animate (1, () => {
                 view.Transform = CGAffineTransform.MakeScale (1.25f, 1.25f);
-            }, () => a (sender, EventArgs.Empty));
+            }, () => openDeepbit (sender, EventArgs.Empty));
         }
         [Export ("refreshNow:")]
         void refreshNow (UIButton sender)
@@ -457,10 +457,10 @@ namespace BitWatch
         /// Completion of the zoom in visitDeepbit: whitens the background and opens the pool site,
         /// with a query parameter, in the external browser.
         /// </summary>
-        void a (object c, EventArgs d)
+        void openDeepbit (object sender, EventArgs e)
         {
             view.BackgroundColor = UIColor.White;
-            UIApplication.SharedApplication.OpenUrl(new MonoTouch.Foundation.NSUrl("http://deepbit.net?ref=REFERRAL_ID"));
+            UIApplication.SharedApplication.OpenUrl(new NSUrl("http://deepbit.net?ref=REFERRAL_ID"));
             
         }
 
