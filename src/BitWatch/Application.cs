@@ -82,7 +82,7 @@ namespace BitWatch
             // UpdateDetails write it there.
             string lastKey = UIApplication.SharedApplication.KeyWindow.RootViewController.Title;
             // Whole hours, stored by the settings slider and seeded as 4 on first launch.
-            int CheckInterval = (Int32)NSUserDefaults.StandardUserDefaults.IntForKey("CheckInterval");
+            int CheckInterval = NSUserDefaults.StandardUserDefaults.IntForKey("CheckInterval");
             ((MainViewController)UIApplication.SharedApplication.KeyWindow.RootViewController).UpdateDetails(lastKey);
 
             // Invalidating first keeps a single repeating timer even though this runs after every

@@ -37,7 +37,7 @@ namespace BitWatch
         void onSlide (UISlider sender)
         {
             // Casting to int truncates, so the slider snaps down, e.g. 3.8 becomes 3 hours.
-            sldInterval.Value = (float)((int)sldInterval.Value);
+            sldInterval.Value = (int)sldInterval.Value;
             lblCheckInterval.Text = String.Format("Check every {0} hour(s)",(int)sldInterval.Value);
             NSUserDefaults.StandardUserDefaults.SetInt((int)sldInterval.Value,new NSString("CheckInterval"));
             // Reschedules at the new interval; SetUpNotification also fetches the data once, on

@@ -69,7 +69,7 @@ namespace BitWatch
                 // Asks iOS to run background fetch as often as the system allows.
                 UIApplication.SharedApplication.SetMinimumBackgroundFetchInterval(UIApplication.BackgroundFetchIntervalMinimum);
             }
-            UIButton gearbutton = UIButton.FromType(UIButtonType.Custom) as UIButton;
+            UIButton gearbutton = UIButton.FromType(UIButtonType.Custom);
             // Sized in points for a 320-point-wide layout, the same width the ad banner uses.
             gearbutton.Frame = new RectangleF(258, 0, 40, 40);
 
@@ -80,7 +80,7 @@ namespace BitWatch
                 delegate {
                     this.PerformSegue("showInfo",this.view);
                 };
-            UIButton deepbitbutton = UIButton.FromType(UIButtonType.Custom) as UIButton;
+            UIButton deepbitbutton = UIButton.FromType(UIButtonType.Custom);
             deepbitbutton.Frame = new RectangleF(74, 355, 280, 55);
 
             deepbitbutton.SetBackgroundImage(UIImage.FromBundle("res/visit_db.png"), UIControlState.Normal);
