@@ -97,8 +97,7 @@ namespace BitWatch
             // changed later is used without rescheduling.
             timer = NSTimer.CreateRepeatingScheduledTimer(TimeSpan.FromSeconds(CheckInterval*3600),()=>
             {
-                string lastKey2 = UIApplication.SharedApplication.KeyWindow.RootViewController.Title;
-                ((MainViewController)UIApplication.SharedApplication.KeyWindow.RootViewController).UpdateDetails(lastKey2);
+                ((MainViewController)UIApplication.SharedApplication.KeyWindow.RootViewController).UpdateDetails(UIApplication.SharedApplication.KeyWindow.RootViewController.Title);
             });
             });
         }
