@@ -209,11 +209,11 @@ namespace BitWatch
         {
             // Refreshes call this off the main thread, where UIKit may not be used.
             InvokeOnMainThread(delegate {
-            UIAlertView ab = new UIAlertView();
-            ab.AddButton("Dismiss");
-            ab.Title = Title;
-            ab.Message = Message;
-            ab.Show();
+            UIAlertView alert = new UIAlertView();
+            alert.AddButton("Dismiss");
+            alert.Title = Title;
+            alert.Message = Message;
+            alert.Show();
             });
         }
 
