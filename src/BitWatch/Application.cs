@@ -86,8 +86,8 @@ namespace BitWatch
             ((MainViewController)UIApplication.SharedApplication.KeyWindow.RootViewController).UpdateDetails(lastKey);
 
             // Invalidating first keeps a single repeating timer even though this runs after every
-            // refresh and every settings change. Both happen on the main thread, whose run loop is
-            // the one that fires the timer.
+            // refresh and every settings change. A refresh runs this off the main thread, so both
+            // steps are sent to the main thread, whose run loop is the one that fires the timer.
             UIApplication.SharedApplication.InvokeOnMainThread(delegate {
             if (timer != null) {
                 timer.Invalidate();
