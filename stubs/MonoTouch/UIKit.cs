@@ -24,7 +24,7 @@ namespace MonoTouch.UIKit
         internal readonly List<UIView> Subviews = new List<UIView> ();
 
         public RectangleF Frame { get; set; }
-        public CGAffineTransform Transform { get; set; } = CGAffineTransform.MakeScale (1, 1);
+        public CGAffineTransform Transform { get; set; } = CGAffineTransform.MakeIdentity ();
         public UIColor BackgroundColor { get; set; }
         public int Tag { get; set; }
 
